@@ -72,7 +72,7 @@ namespace QuariLia
                     primary ?
                         String.IsNullOrEmpty(o.AlternateCribBinForReceive) && o.CribBin.Equals(theBin) ||
                             (!theBin.Equals(o.CribBin) && theBin.Equals(o.AlternateCribBinForReceive)) :
-                        (o.AlternateCribBinForReceive.Equals(theBin) ||
+                        (theBin.Equals(o.AlternateCribBinForReceive) ||
                         (o.CribBin.Equals(theBin) && String.IsNullOrEmpty(o.AlternateCribBinForReceive)))
                     );                
                 
