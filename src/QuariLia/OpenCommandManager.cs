@@ -58,6 +58,7 @@ namespace QuariLia
         {
             Dictionary<int, Queue<HardwareOpenCommand>> queues = new Dictionary<int, Queue<HardwareOpenCommand>>();
             this._commandIsDone = new Dictionary<HardwareOpenCommand, bool>();
+            List<string> bins = new List<string>();
             List<string> items_processed = new List<string>();
             foreach (ReceiveOneItem r in items)
             {
@@ -68,6 +69,9 @@ namespace QuariLia
                     items_processed.Add(r.Item);
                 bool primary = String.IsNullOrEmpty(r.AlternateCribBinForReceive);
                 string theBin = primary ? r.CribBin : r.AlternateCribBinForReceive;
+                if (bins.Contains(theBin))
+                    continue;
+                bins.Add(theBin);
                 IEnumerable<ReceiveOneItem> cmdItems = items.Where(o =>
                     primary ?
                         String.IsNullOrEmpty(o.AlternateCribBinForReceive) && o.CribBin.Equals(theBin) ||
