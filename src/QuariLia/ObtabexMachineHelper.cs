@@ -25,8 +25,8 @@ namespace QuariLia
                 {
                     return string.Compare(x.Item, y.Item, true);
                 }
-                string[] address = (string[])ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(x.CribBin);
-                string[] address2 = (string[])ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(y.CribBin);
+                string[] address = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(x.CribBin);
+                string[] address2 = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(y.CribBin);
                 if (!string.Equals(address[1], address2[1]))
                 {
                     return string.Compare(address[1], address2[1]);
@@ -43,8 +43,8 @@ namespace QuariLia
                 string str = !string.IsNullOrEmpty(x.AlternateCribBinForReceive) ? x.AlternateCribBinForReceive : x.CribBin;
                 string str2 = !string.IsNullOrEmpty(y.AlternateCribBinForReceive) ? y.AlternateCribBinForReceive : y.CribBin;
 
-                string[] address = (string[])ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str);
-                string[] address2 = (string[])ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str2);
+                string[] address = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str);
+                string[] address2 = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str2);
                 if (address.Length >= 2 && address2.Length >= 2 && !string.Equals(address[1], address2[1]))
                 {
                     return string.Compare(address[1], address2[1]);
@@ -58,11 +58,8 @@ namespace QuariLia
                 {
                     return string.Compare(x.ItemNumber, y.ItemNumber, true);
                 }
-                string str = x.CribBinTo;
-                string str2 = y.CribBinTo;
-
-                string[] address = (string[])ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str);
-                string[] address2 = (string[])ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str2);
+                string[] address = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(x.CribBinTo);
+                string[] address2 = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(y.CribBinTo);
                 if (!string.Equals(address[1], address2[1]))
                 {
                     return string.Compare(address[1], address2[1]);
@@ -93,8 +90,7 @@ namespace QuariLia
                 var qtyGroups = items.GroupBy(r => r.RecdQuantity);
                 foreach (var qtys in qtyGroups)
                 {
-                    string txt = ATRMessage.Please_place_Qty_0_of_items_1_into_each_bin;
-                    txt = string.Format(txt, qtys.Key, items.Key);
+                    string txt = string.Format(ATRMessage.Please_place_Qty_0_of_items_1_into_each_bin, qtys.Key, items.Key);
                     if (base.OnUserFeedbackRequest(txt))
                     {
 
@@ -115,8 +111,7 @@ namespace QuariLia
                 var qtyGroups = items.GroupBy(r => r.TsfQuantity);
                 foreach (var qtys in qtyGroups)
                 {
-                    string txt = ATRMessage.Please_place_Qty_0_of_items_1_into_each_bin_1;
-                    txt = string.Format(txt, qtys.Key, items.Key);
+                    string txt = string.Format(ATRMessage.Please_place_Qty_0_of_items_1_into_each_bin_1, qtys.Key, items.Key);
                     if (base.OnUserFeedbackRequest(txt))
                     {
 
