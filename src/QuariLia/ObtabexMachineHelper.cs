@@ -40,11 +40,11 @@ namespace QuariLia
                 {
                     return string.Compare(x.Item, y.Item, true);
                 }
-                string str = !string.IsNullOrEmpty(x.AlternateCribBinForReceive) ? x.AlternateCribBinForReceive : x.CribBin;
-                string str2 = !string.IsNullOrEmpty(y.AlternateCribBinForReceive) ? y.AlternateCribBinForReceive : y.CribBin;
+                string cribBin = !string.IsNullOrEmpty(x.AlternateCribBinForReceive) ? x.AlternateCribBinForReceive : x.CribBin;
+                string cribBin2 = !string.IsNullOrEmpty(y.AlternateCribBinForReceive) ? y.AlternateCribBinForReceive : y.CribBin;
 
-                string[] address = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str);
-                string[] address2 = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(str2);
+                string[] address = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(cribBin);
+                string[] address2 = ObtabexHardwareInterface.StaticGetHardwareAddressFromCribBin(cribBin2);
                 if (address.Length >= 2 && address2.Length >= 2 && !string.Equals(address[1], address2[1]))
                 {
                     return string.Compare(address[1], address2[1]);
@@ -84,8 +84,8 @@ namespace QuariLia
 
         public override void DoReceives()
         {
-            var qries = _poList.Where(o => o.Crib == Machine.Crib && o.RecdQuantity > 0).OrderBy(r => r, _sorter).GroupBy(r => string.Format("{0}\r\n{1}", r.Item, r.ItemDescription));
-            foreach (var items in qries)
+            var itemGroups = _poList.Where(o => o.Crib == Machine.Crib && o.RecdQuantity > 0).OrderBy(r => r, _sorter).GroupBy(r => string.Format("{0}\r\n{1}", r.Item, r.ItemDescription));
+            foreach (var items in itemGroups)
             {
                 var qtyGroups = items.GroupBy(r => r.RecdQuantity);
                 foreach (var qtys in qtyGroups)
@@ -105,8 +105,8 @@ namespace QuariLia
 
         public override void DoTransfers()
         {
-            var qries = _transferList.Where(o => o.CribTo == Machine.Crib && o.TsfQuantity > 0).OrderBy(r => r, new ProstockSorter()).GroupBy(t => string.Format("{0}\r\n{1}", t.ItemNumber, t.Description1));
-            foreach (var items in qries)
+            var itemGroups = _transferList.Where(o => o.CribTo == Machine.Crib && o.TsfQuantity > 0).OrderBy(r => r, new ProstockSorter()).GroupBy(t => string.Format("{0}\r\n{1}", t.ItemNumber, t.Description1));
+            foreach (var items in itemGroups)
             {
                 var qtyGroups = items.GroupBy(r => r.TsfQuantity);
                 foreach (var qtys in qtyGroups)
@@ -196,8 +196,8 @@ namespace QuariLia
 
         public bool IsLockerZone(int crib, int zone)
         {
-            STATION tst = WORMapperBusinessBase<ValviVik.ATR.Data.STATION>.GetFirst(String.Format("CRIBBIN LIKE '{0:00}-{1}-L%'", crib, zone));
-            return tst != null;
+            STATION station = WORMapperBusinessBase<ValviVik.ATR.Data.STATION>.GetFirst(String.Format("CRIBBIN LIKE '{0:00}-{1}-L%'", crib, zone));
+            return station != null;
         }
 
         public void RescindTransaction(string cribBin)
